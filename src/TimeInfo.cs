@@ -29,12 +29,14 @@ public class TimeInfo : MonoBehaviour
     Dictionary<int, System.DateTime> rewardedVideoTimes;
     public static void RewardedVideoShown()
     {
+        Instance.NoticeRewardedVideoShow();
     }
     public static bool CanShowAnotherRewardedVideo
     {
         get
         {
-            return true;
+            Instance.UpdateRewardedVideoTimes();
+            return Instance.rewardedVideoTimes.Count < Instance.maxFreeMoneyOffersPerDay;
         }
     }
 

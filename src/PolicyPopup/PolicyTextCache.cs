@@ -31,6 +31,8 @@ namespace PolicyPopup {
 		}
 		
 		public void Write(string policyRawText) {
+			textData = policyRawText;
+			lastUpdateTime = System.DateTime.UtcNow.ToString("o");
 		}
 	}
 }

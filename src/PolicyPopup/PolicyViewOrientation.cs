@@ -1,0 +1,6 @@
+namespace PolicyPopup {
+	public enum PolicyViewOrientation {
+		Landscape,
+		Portrait
+	}
+}

@@ -1,0 +1,32 @@
+// Stand-in for the engine's audio types (UnityEngine): AudioClip, and an AudioSource that records what it plays.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public class AudioClip : Object
+    {
+        public float length { get; private set; }
+
+        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) =>
+            new AudioClip { name = name, length = (float)lengthSamples / frequency };
+    }
+
+    public class AudioSource : Behaviour
+    {
+        public AudioClip clip;
+        public float volume = 1, pitch = 1;
+        public bool loop, mute, playOnAwake;
+        // No clock: a source plays from Play until Stop.
+        public bool isPlaying { get; private set; }
+        // Stand-in only: every clip given to PlayOneShot, in order.
+        [NonSerialized] private List<AudioClip> m_oneShots;
+        public List<AudioClip> oneShots => m_oneShots ??= new List<AudioClip>();
+
+        private void OnEnable() { if (playOnAwake && clip != null) Play(); }
+        private void OnDisable() => Stop();
+        public void Play() => isPlaying = true;
+        public void Stop() => isPlaying = false;
+        public void PlayOneShot(AudioClip clip, float volumeScale = 1) => oneShots.Add(clip);
+    }
+}
