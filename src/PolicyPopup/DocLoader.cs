@@ -85,7 +85,8 @@ namespace PolicyPopup {
 					hrefs.Add(m.Value);
 				return "<color=#" + color + ">" + m.Value + "</color>";
 			});
-			return true;
+			// a header without text counts as failed, so the view offers a retry
+			return LoadedText.Length > 0;
 		}
 	}
 }

@@ -19,14 +19,16 @@ namespace UnityEngine
         public bool loop, mute, playOnAwake;
         // No clock: a source plays from Play until Stop.
         public bool isPlaying { get; private set; }
-        // Stand-in only: every clip given to PlayOneShot, in order.
+        // Stand-in only: every clip given to PlayOneShot, in order, and its volume scale.
         [NonSerialized] private List<AudioClip> m_oneShots;
+        [NonSerialized] private List<float> m_oneShotVolumes;
         public List<AudioClip> oneShots => m_oneShots ??= new List<AudioClip>();
+        public List<float> oneShotVolumes => m_oneShotVolumes ??= new List<float>();
 
         private void OnEnable() { if (playOnAwake && clip != null) Play(); }
         private void OnDisable() => Stop();
         public void Play() => isPlaying = true;
         public void Stop() => isPlaying = false;
-        public void PlayOneShot(AudioClip clip, float volumeScale = 1) => oneShots.Add(clip);
+        public void PlayOneShot(AudioClip clip, float volumeScale = 1) { oneShots.Add(clip); oneShotVolumes.Add(volumeScale); }
     }
 }

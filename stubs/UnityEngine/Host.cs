@@ -26,7 +26,7 @@ namespace UnityEngine
             }
             foreach (var b in Live().Where(b => b.started).ToArray())
                 if (b.isActiveAndEnabled && !b.destroyed) Lifecycle.Send(b, "Update");
-            foreach (var co in coroutines.ToArray()) co.Step();
+            foreach (var co in coroutines.Where(c => c.startFrame != Time.frameCount).ToArray()) co.Step();
             foreach (var b in Live().Where(b => b.started).ToArray())
                 if (b.isActiveAndEnabled && !b.destroyed) Lifecycle.Send(b, "LateUpdate");
             while (destroyQueue.Count > 0)

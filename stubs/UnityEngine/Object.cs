@@ -222,6 +222,7 @@ namespace UnityEngine
         internal MonoBehaviour owner;
         internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal bool done;
+        internal readonly int startFrame = Time.frameCount;
         private Func<bool> ready = () => true;
 
         internal void Stop() { done = true; Host.coroutines.Remove(this); }
