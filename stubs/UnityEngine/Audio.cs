@@ -16,7 +16,7 @@ namespace UnityEngine
     {
         public AudioClip clip;
         public float volume = 1, pitch = 1;
-        public bool loop, mute, playOnAwake;
+        public bool loop, mute;
         // No clock: a source plays from Play until Stop.
         public bool isPlaying { get; private set; }
         // Stand-in only: every clip given to PlayOneShot, in order, and its volume scale.
@@ -25,7 +25,6 @@ namespace UnityEngine
         public List<AudioClip> oneShots => m_oneShots ??= new List<AudioClip>();
         public List<float> oneShotVolumes => m_oneShotVolumes ??= new List<float>();
 
-        private void OnEnable() { if (playOnAwake && clip != null) Play(); }
         private void OnDisable() => Stop();
         public void Play() => isPlaying = true;
         public void Stop() => isPlaying = false;

@@ -196,8 +196,6 @@ namespace UnityEngine
             return co;
         }
 
-        public void StopCoroutine(Coroutine routine) => routine?.Stop();
-        public void StopAllCoroutines() => Host.coroutines.Where(c => c.owner == (object)this).ToList().ForEach(c => c.Stop());
     }
 
     public class ScriptableObject : Object
@@ -264,7 +262,6 @@ namespace UnityEngine
             return cache[(type, name)] = found;
         }
 
-        internal static bool Has(Component c, string name) => Find(c.GetType(), name) != null;
 
         internal static object Send(Component c, string name, object arg = null)
         {

@@ -7,14 +7,12 @@ namespace UnityEngine
     public class Texture : Object { public int width { get; protected set; } public int height { get; protected set; } }
     public class Texture2D : Texture { public Texture2D(int width, int height) { this.width = width; this.height = height; } }
     public class Sprite : Object { }
-    public class Shader : Object { public static Shader Find(string name) => new Shader { name = name }; }
 
     public class Material : Object
     {
         readonly Dictionary<string, Texture> textures = new Dictionary<string, Texture>();
         readonly Dictionary<string, Color> colors = new Dictionary<string, Color>();
         readonly Dictionary<string, Vector2> scales = new Dictionary<string, Vector2>(), offsets = new Dictionary<string, Vector2>();
-        public Material(Shader shader) { }
         public Material(Material source)
         {
             if (source == null) return;
@@ -33,7 +31,6 @@ namespace UnityEngine
         public void SetTextureOffset(string name, Vector2 value) => offsets[name] = value;
         public Vector2 GetTextureOffset(string name) => offsets.TryGetValue(name, out var v) ? v : default;
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
-        public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
     }
 
     public class Mesh : Object
@@ -87,7 +84,7 @@ namespace UnityEngine
 
     public class Camera : Behaviour
     {
-        public float farClipPlane = 1000f, nearClipPlane = 0.3f;
+        public float farClipPlane = 1000f;
         public static Camera main => FindObjectsOfType<Camera>().FirstOrDefault(c => c.enabled && c.CompareTag("MainCamera"));
         public Vector3 ScreenToViewportPoint(Vector3 p) => new Vector3(p.x / Screen.width, p.y / Screen.height, p.z);
     }
