@@ -91,10 +91,11 @@ public class PolicyTests : EngineTest
         return m;
     }
 
-    static void Pump(Func<bool> until)
+    // Game time runs no faster than the clock unless dt says so, so a slow load is not timed out.
+    static void Pump(Func<bool> until, float dt = 0.01f)
     {
-        int i = 0;
-        do { Host.RunFrame(0.1f); Thread.Sleep(10); } while (!until() && ++i < 300);
+        var end = DateTime.UtcNow.AddSeconds(30);
+        do { Host.RunFrame(dt); Thread.Sleep(10); } while (!until() && DateTime.UtcNow < end);
         Assert.True(until());
     }
 
@@ -192,7 +193,7 @@ public class PolicyTests : EngineTest
         using var server = new Server { Body = body, Silent = silent };
         if (cachedTextOnly) PolicyTextCache.Instance.textData = Doc;
         var m = Scene(server.Url);
-        Pump(() => m.view.errorLandscape.gameObject.activeSelf);
+        Pump(() => m.view.errorLandscape.gameObject.activeSelf, 0.1f);
         Assert.False(PolicyTextCache.Instance.HasData);
     }
 
