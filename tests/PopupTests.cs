@@ -77,7 +77,7 @@ public class PopupTests : EngineTest
         {
             Assert.InRange(P(), 0.01f, 0.99f);
             Assert.InRange(img.color.a, 0.01f, 0.49f);
-            Assert.True(go.transform.Cast<Transform>().Any(t => t.name == "RaycastBlocker" && t.GetComponent<Image>().raycastTarget));
+            Assert.Contains(go.transform.Cast<Transform>(), t => t.name == "RaycastBlocker" && t.GetComponent<Image>().raycastTarget);
             if (kind == typeof(PopupTombstone)) Assert.Equal(rest.y - 100 * (1 - cg.alpha), rt.anchoredPosition.y, 3);
         }
         Host.RunFrame(1 / 60f);
