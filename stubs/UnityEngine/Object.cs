@@ -195,7 +195,6 @@ namespace UnityEngine
             co.Step();
             return co;
         }
-
     }
 
     public class ScriptableObject : Object
@@ -261,7 +260,6 @@ namespace UnityEngine
                     .FirstOrDefault(m => m.Name == name && m.GetParameters().Length <= 1);
             return cache[(type, name)] = found;
         }
-
 
         internal static object Send(Component c, string name, object arg = null)
         {

@@ -78,7 +78,6 @@ namespace UnityEngine
 
         private static float Div(float a, float b) => b == 0f ? 0f : a / b;
 
-
         public void LookAt(Transform target) => LookAt(target.position);
         public void LookAt(Vector3 worldPosition, Vector3 worldUp = default)
         {
