@@ -68,14 +68,30 @@ public static class GameScene
         for (int i = 0; i < 4; i++) builder.curveSetup.x.SmoothTangents(i, 0f);
 
         new GameObject("AudioManager").AddComponent<AudioManager>();
+        new GameObject("TimeInfo").AddComponent<TimeInfo>();
         var coinText = new GameObject("Coins").AddComponent<Text>();
-        new GameObject("MoneyManager").AddComponent<MoneyManager>().currencyTexts = new[] { coinText };
-        new GameObject("ShopManager").AddComponent<ShopManager>();
-        var player = new GameObject("Player");
-        player.AddComponent<PlayerController>();
-        player.AddComponent<PlayerTriggerListener>();
-        player.AddComponent<TouchListener>();
+        var money = new GameObject("MoneyManager").AddComponent<MoneyManager>();
+        money.currencyTexts = new[] { coinText };
+        money.levelCurrencyTexts = new[] { new GameObject("Level Coins").AddComponent<Text>() };
+        money.freeMoneyOffers = new[] { new GameObject("Free Money Offer") };
+        money.doubleCoinsOffers = new[] { new GameObject("Double Coins Offer") };
+        money.rewardAudio = Sound("reward");
+        var shop = new GameObject("ShopManager").AddComponent<ShopManager>();
+        shop.coinsButtons = ItemsData.Instance.units.Select(u => new GameObject("Buy " + u.name).AddComponent<Button>()).ToArray();
+        shop.price = 100;
+        var player = new GameObject("Player").AddComponent<PlayerController>();
+        (player.balance, player.fuelPicked, player.coinPicked) = (ItemsData.Instance.units[0].balance, Sound("fuel"), Sound("coin"));
+        player.gameObject.AddComponent<PlayerTriggerListener>();
+        player.gameObject.AddComponent<TouchListener>();
         return (camera, globe, track, builder, coinText);
+    }
+
+    // A sound with a blank placeholder clip of the same name.
+    static AudioComponent Sound(string name)
+    {
+        var sound = new GameObject(name).AddComponent<AudioComponent>();
+        sound.clip = AudioClip.Create(name, 1, 1, 1, false);
+        return sound;
     }
 
     // A blank placeholder slab on layer "Track": three columns (left, centre, right) by back and front, two vertices

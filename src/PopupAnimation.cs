@@ -43,10 +43,4 @@ public abstract class PopupAnimation : EscapeBehaviour
 		// Fires even when a subclass returns early because the popup is already inactive.
 		DOTween.Sequence().AppendInterval(MainDuration).AppendCallback(() => OnAfterHide?.Invoke());
 	}
-
-	// Esc with the Virtual reaction closes the popup.
-	protected override void OnEscape()
-	{
-		Hide();
-	}
 }

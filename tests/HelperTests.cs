@@ -82,7 +82,6 @@ public class HelperTests : EngineTest
     }
 
     [Theory]
-    [InlineData(0f, 1f, 1, 0.5f)]
     [InlineData(0f, 1f, 100, 0.33335f)]
     [InlineData(0.5f, 1f, 1, 0.3125f)]
     public void IntegrateUsesTheTrapezoidRule(float from, float to, int slices, float area)

@@ -114,7 +114,8 @@ public class PolicyTests : EngineTest
         Assert.True(v.loadingImage.gameObject.activeSelf && !w.mainText.gameObject.activeSelf && !e.gameObject.activeSelf);
         Assert.Equal(new object[] { style.loadingSprite, style.windowImageSprite, style.checkmarkSprite, style.textFont, Color.red },
             new object[] { v.loadingImage.sprite, w.windowImage.sprite, w.checkmarkImage.sprite, e.okText.font, w.mainText.color });
-        Assert.Equal(new[] { "agree", "button_ok", "no_connection", "try_again" }.Select(m.textSource.GetLocalText), new[] { w.agreeText.text, w.okText.text, e.mainText.text, e.okText.text });
+        Assert.Equal(new[] { "Я прочитал(а) и принимаю Политику конфиденциальности", "ОК", "Нет подключения к интернету. Проверьте подключение и попробуйте снова.", "Повторить" },
+            new[] { w.agreeText.text, w.okText.text, e.mainText.text, e.okText.text });
         Pump(() => Loaded(m));
         Assert.Equal(("P /ru", Shown), Shows(w));
         Assert.Equal(new[] { "https://a.t/x", "http://b.t/y" }, w.hrefContainer.hrefs);

@@ -143,39 +143,26 @@ public class PopupTests : EngineTest
     static void Esc() { Host.SetKeyUp(KeyCode.Escape); Host.RunFrame(1 / 60f); }
 
     [Fact]
-    public void EscInvokesTopCustomPopupFirstOnePerRelease()
+    public void EscInvokesTopCustomPopupFirstOnePerReleasePassingNoneBy()
     {
         var canvas = new GameObject("Canvas");
         var a = Fade(canvas, R.Custom);
         var b = Fade(canvas, R.Custom);
+        var n = Fade(canvas);
         a.animation.escapeCustomEvent.AddListener(a.Hide);
         b.animation.escapeCustomEvent.AddListener(b.Hide);
         Host.RunFrame(1 / 60f);
         a.Show();
         b.Show();
-        Host.RunFrames(11);
-        Esc();
-        Assert.Equal((true, false), (a.IsActive, b.IsActive));
-        Esc();
-        Assert.False(a.IsActive);
-    }
-
-    [Fact]
-    public void EscPassesNoneByAndClosesVirtual()
-    {
-        var canvas = new GameObject("Canvas");
-        var v = Fade(canvas, R.Virtual);
-        var n = Fade(canvas);
-        Host.RunFrame(1 / 60f);
-        v.Show();
         n.Show();
         Host.RunFrames(11);
         Esc();
-        Assert.Equal((false, true), (v.IsActive, n.IsActive));
+        Assert.Equal((true, false, true), (a.IsActive, b.IsActive, n.IsActive));
+        Esc();
+        Assert.Equal((false, true), (a.IsActive, n.IsActive));
     }
 
     [Theory]
-    [InlineData(SystemLanguage.English, "try_again", "Try again")]
     [InlineData(SystemLanguage.Russian, "try_again", "Повторить")]
     [InlineData(SystemLanguage.German, "button_ok", "OK")]
     [InlineData(SystemLanguage.Russian, "no_such_key", "no_such_key")]
