@@ -80,8 +80,7 @@ namespace DG.Tweening
             foreach (var t in DOTween.tweens.ToArray())
             {
                 if (t.killed) continue;
-                // As DOTween's safe mode, a tween whose target was destroyed is killed.
-                if ((t.target is not null && t.target == null) || t.Tick(Time.deltaTime))
+                if (t.Tick(Time.deltaTime))
                 {
                     t.killed = true;
                     DOTween.tweens.Remove(t);

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 namespace UnityEngine.Events
 {
     public delegate void UnityAction();
-    public delegate void UnityAction<T0>(T0 arg0);
 
     // Runtime listeners only: not serialized, so clones start without them.
     [Serializable]
@@ -36,7 +35,6 @@ namespace UnityEngine.EventSystems
     public class PointerEventData : BaseEventData
     {
         public int pointerId;
-        public Vector2 position;
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
     }
 

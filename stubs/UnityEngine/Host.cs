@@ -87,7 +87,7 @@ namespace UnityEngine
         public static int frameCount { get; internal set; }
     }
 
-    public enum KeyCode { None, Escape, Space, Return }
+    public enum KeyCode { Escape }
 
     public static class Input
     {
@@ -103,7 +103,7 @@ namespace UnityEngine
         public static float dpi { get; internal set; } = 326f;
     }
 
-    public enum SystemLanguage { English, Russian, German, French, Spanish, Italian, Japanese, Chinese, Unknown }
+    public enum SystemLanguage { English, Russian, German }
 
     public static class Application
     {

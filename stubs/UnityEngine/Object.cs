@@ -26,7 +26,7 @@ namespace UnityEngine
         public override int GetHashCode() => System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(this);
         public override string ToString() => name + " (" + GetType().Name + ")";
 
-        public static void Destroy(Object obj, float t = 0f)
+        public static void Destroy(Object obj)
         {
             if (obj) Host.destroyQueue.Add(obj);
         }
@@ -47,7 +47,6 @@ namespace UnityEngine
 
         public static T Instantiate<T>(T original) where T : Object => (T)Serialization.Instantiate(original, null, false, null);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Serialization.Instantiate(original, parent, false, null);
-        public static T Instantiate<T>(T original, Transform parent, bool instantiateInWorldSpace) where T : Object => (T)Serialization.Instantiate(original, parent, instantiateInWorldSpace, null);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent = null) where T : Object
             => (T)Serialization.Instantiate(original, parent, true, (position, rotation));
 
@@ -68,16 +67,14 @@ namespace UnityEngine
         public string tag = "Untagged";
 
         public GameObject() : this("New Game Object") { }
-        public GameObject(string name, params Type[] components)
+        public GameObject(string name)
         {
             this.name = name;
             scene.Add(this);
-            this.components.Add(new Transform { gameObject = this });
-            foreach (var t in components) AddComponent(t);
+            components.Add(new Transform { gameObject = this });
         }
 
         public Transform transform => (Transform)components[0];
-        public GameObject gameObject => this;
         public bool activeSelf => m_IsActive;
         public bool activeInHierarchy => inScene && !destroyed && m_IsActive && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
 
@@ -153,12 +150,10 @@ namespace UnityEngine
         internal bool awoken, enableCalled, started;
         public GameObject gameObject { get; internal set; }
         public Transform transform => gameObject.transform;
-        public string tag { get => gameObject.tag; set => gameObject.tag = value; }
         public override string name { get => gameObject.name; set => gameObject.name = value; }
 
         public bool CompareTag(string tag) => gameObject.CompareTag(tag);
         public T GetComponent<T>() => gameObject.GetComponent<T>();
-        public Component GetComponent(Type type) => gameObject.GetComponent(type);
         public T[] GetComponents<T>() => gameObject.GetComponents<T>();
         public T GetComponentInChildren<T>(bool includeInactive = false) => gameObject.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObject.GetComponentsInChildren<T>(includeInactive);
@@ -235,11 +230,9 @@ namespace UnityEngine
                 if (!top.MoveNext()) { stack.Pop(); continue; }
                 switch (top.Current)
                 {
-                    case IEnumerator nested: stack.Push(nested); continue;
                     case WaitForSeconds w: float until = Time.time + w.seconds; ready = () => Time.time >= until; return;
                     case WaitWhile w: ready = () => !w.predicate(); return;
                     case WaitUntil w: ready = w.predicate; return;
-                    case Coroutine c: ready = () => c.done; return;
                     default: ready = () => true; return;
                 }
             }

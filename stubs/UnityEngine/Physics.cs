@@ -5,10 +5,7 @@ namespace UnityEngine
 {
     public class PhysicMaterial : Object { }
 
-    public class Collider : Component
-    {
-        public bool enabled = true;
-    }
+    public class Collider : Component { }
 
     public class MeshCollider : Collider
     {
@@ -26,9 +23,6 @@ namespace UnityEngine
     {
         static readonly Dictionary<string, int> layers = new Dictionary<string, int> { ["Default"] = 0 };
         static int next = 8; // user layers start at 8
-        public int value;
-        public static implicit operator int(LayerMask m) => m.value;
-        public static implicit operator LayerMask(int v) => new LayerMask { value = v };
         public static int NameToLayer(string layerName)
         {
             if (!layers.TryGetValue(layerName, out int l)) layers[layerName] = l = next++;
@@ -44,10 +38,7 @@ namespace UnityEngine
 
     public struct RaycastHit
     {
-        public Vector3 point, normal;
-        public float distance;
-        public Collider collider;
-        public Transform transform => collider != null ? collider.transform : null;
+        public Vector3 point;
     }
 
     public static class Physics
@@ -60,7 +51,7 @@ namespace UnityEngine
             bool found = false;
             foreach (var c in Object.FindObjectsOfType<MeshCollider>())
             {
-                if (!c.enabled || c.sharedMesh == null || (layerMask & (1 << c.gameObject.layer)) == 0) continue;
+                if (c.sharedMesh == null || (layerMask & (1 << c.gameObject.layer)) == 0) continue;
                 var tr = c.transform;
                 var w = new Vector3[c.sharedMesh.verts.Length];
                 for (int i = 0; i < w.Length; i++) w[i] = tr.TransformPoint(c.sharedMesh.verts[i]);
@@ -78,9 +69,8 @@ namespace UnityEngine
                         var q = Vector3.Cross(s, e1);
                         float v = Vector3.Dot(d, q) / det, t = Vector3.Dot(e2, q) / det;
                         if (v < 0f || u + v > 1f || t < 0f || t > best) continue;
-                        var n = Vector3.Cross(e1, e2).normalized;
                         best = t; found = true;
-                        hitInfo = new RaycastHit { point = origin + d * t, distance = t, normal = Vector3.Dot(n, d) > 0f ? n * -1f : n, collider = c };
+                        hitInfo = new RaycastHit { point = origin + d * t };
                     }
             }
             return found;

@@ -4,8 +4,8 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public class Texture : Object { public int width { get; protected set; } public int height { get; protected set; } }
-    public class Texture2D : Texture { public Texture2D(int width, int height) { this.width = width; this.height = height; } }
+    public class Texture : Object { }
+    public class Texture2D : Texture { public Texture2D(int width, int height) { } }
     public class Sprite : Object { }
 
     public class Material : Object
@@ -29,8 +29,6 @@ namespace UnityEngine
         public void SetTextureScale(string name, Vector2 value) => scales[name] = value;
         public Vector2 GetTextureScale(string name) => scales.TryGetValue(name, out var v) ? v : new Vector2(1f, 1f);
         public void SetTextureOffset(string name, Vector2 value) => offsets[name] = value;
-        public Vector2 GetTextureOffset(string name) => offsets.TryGetValue(name, out var v) ? v : default;
-        public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
     }
 
     public class Mesh : Object
@@ -47,7 +45,6 @@ namespace UnityEngine
         }
         public void SetTriangles(int[] triangles, int submesh) => subs[submesh] = (int[])triangles.Clone();
         public int[] GetTriangles(int submesh) => (int[])subs[submesh].Clone();
-        public int[] triangles { get => subs.SelectMany(t => t).ToArray(); set { subMeshCount = 1; SetTriangles(value, 0); } }
         internal Mesh Copy() => new Mesh { name = name + " Instance", verts = verts, uvs = uvs, subs = subs.ToList() };
     }
 
@@ -65,7 +62,6 @@ namespace UnityEngine
 
     public class Renderer : Component
     {
-        public bool enabled = true;
         [SerializeField] Material[] m_Materials;
         Material own; // the renderer's own copy; clones do not inherit it
         public Material sharedMaterial
@@ -94,12 +90,11 @@ namespace UnityEngine
         public static Material skybox;
         public static Color fogColor;
         public static float fogStartDistance, fogEndDistance;
-        public static bool fog;
         static RenderSettings() => ResetState();
         internal static void ResetState()
         {
             skybox = null; fogColor = new Color(0.5f, 0.5f, 0.5f, 1f);
-            fogStartDistance = 0f; fogEndDistance = 300f; fog = false;
+            fogStartDistance = 0f; fogEndDistance = 300f;
         }
     }
 }

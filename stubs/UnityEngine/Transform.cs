@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum Space { World, Self }
+    public enum Space { Self }
 
     public class Transform : Component, IEnumerable
     {
@@ -34,7 +34,6 @@ namespace UnityEngine
 
         public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
         public Vector3 forward => rotation * Vector3.forward;
-        public Vector3 right => rotation * Vector3.right;
         public Vector3 up => rotation * Vector3.up;
 
         public Transform parent { get => m_Parent; set => SetParent(value); }
@@ -79,17 +78,13 @@ namespace UnityEngine
         private static float Div(float a, float b) => b == 0f ? 0f : a / b;
 
         public void LookAt(Transform target) => LookAt(target.position);
-        public void LookAt(Vector3 worldPosition, Vector3 worldUp = default)
+        public void LookAt(Vector3 worldPosition)
         {
             var dir = worldPosition - position;
-            if (dir != Vector3.zero) rotation = Quaternion.LookRotation(dir, worldUp == default ? Vector3.up : worldUp);
+            if (dir != Vector3.zero) rotation = Quaternion.LookRotation(dir, Vector3.up);
         }
 
-        public void Rotate(Vector3 axis, float angle, Space relativeTo = Space.Self)
-        {
-            if (relativeTo == Space.Self) localRotation = m_LocalRotation * Quaternion.AngleAxis(angle, axis);
-            else rotation = Quaternion.AngleAxis(angle, axis) * rotation;
-        }
+        public void Rotate(Vector3 axis, float angle, Space relativeTo = Space.Self) => localRotation = m_LocalRotation * Quaternion.AngleAxis(angle, axis);
 
         // A UI Graphic added to a plain object swaps its Transform for a RectTransform, keeping placement and hierarchy.
         internal RectTransform ToRectTransform()

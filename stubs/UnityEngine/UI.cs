@@ -23,7 +23,6 @@ namespace UnityEngine.UI
         [SerializeField] private Color m_Color = Color.white;
         public Color color { get => m_Color; set => m_Color = value; }
         public bool raycastTarget = true;
-        public Material material;
         public RectTransform rectTransform => (RectTransform)transform;
     }
 
@@ -31,8 +30,8 @@ namespace UnityEngine.UI
 
     public class Image : MaskableGraphic
     {
-        public enum Type { Simple, Sliced, Tiled, Filled }
-        public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
+        public enum Type { Filled }
+        public enum FillMethod { Horizontal, Vertical, Radial360 }
         public enum OriginHorizontal { Left, Right }
         public enum OriginVertical { Bottom, Top }
 
