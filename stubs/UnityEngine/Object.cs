@@ -184,8 +184,7 @@ namespace UnityEngine
     {
         public Coroutine StartCoroutine(IEnumerator routine)
         {
-            var co = new Coroutine { owner = this };
-            co.stack.Push(routine);
+            var co = new Coroutine { owner = this, routine = routine };
             Host.coroutines.Add(co);
             co.Step();
             return co;
@@ -212,7 +211,7 @@ namespace UnityEngine
     public sealed class Coroutine : YieldInstruction
     {
         internal MonoBehaviour owner;
-        internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
+        internal IEnumerator routine;
         internal bool done;
         internal readonly int startFrame = Time.frameCount;
         private Func<bool> ready = () => true;
@@ -223,20 +222,14 @@ namespace UnityEngine
         internal void Step()
         {
             if (done || !ready()) return;
-            while (stack.Count > 0)
+            if (!owner || !owner.gameObject.activeInHierarchy || !routine.MoveNext()) { Stop(); return; }
+            switch (routine.Current)
             {
-                if (!owner || !owner.gameObject.activeInHierarchy) { Stop(); return; }
-                var top = stack.Peek();
-                if (!top.MoveNext()) { stack.Pop(); continue; }
-                switch (top.Current)
-                {
-                    case WaitForSeconds w: float until = Time.time + w.seconds; ready = () => Time.time >= until; return;
-                    case WaitWhile w: ready = () => !w.predicate(); return;
-                    case WaitUntil w: ready = w.predicate; return;
-                    default: ready = () => true; return;
-                }
+                case WaitForSeconds w: float until = Time.time + w.seconds; ready = () => Time.time >= until; break;
+                case WaitWhile w: ready = () => !w.predicate(); break;
+                case WaitUntil w: ready = w.predicate; break;
+                default: ready = () => true; break;
             }
-            Stop();
         }
     }
 
