@@ -68,8 +68,9 @@ public static class AnimationCurveExtensions
             simplePoints = derivativePoints;
         }
 
-        // We normalize the Y axis if neccesary
-        float maxY = normalize ? simplePoints.Max(v => v.y) : 1f;
+        // We normalize the Y axis by its largest magnitude if neccesary; a flat one stays as it is
+        float maxY = normalize ? simplePoints.Max(v => Mathf.Abs(v.y)) : 1f;
+        if (maxY == 0f) maxY = 1f;
 
         // Finally, we convert our Vector2 list into actual key frames,
         //  and reapply tangents.

@@ -29,14 +29,13 @@ public class Block : MonoBehaviour
 
 		public override int GetHashCode()
 		{
-			// The sum is symmetric, so (a, b) and (b, a) hash alike. Equals compares only hashes
-			// plus line, so distinct pairs with colliding sums also count as equal.
+			// The sum is symmetric, so (a, b) and (b, a) hash alike, as Equals treats them.
 			return block1.GetHashCode() + block2.GetHashCode();
 		}
 
 		public override bool Equals(object obj)
 		{
-			return (obj is Pair && GetHashCode() == obj.GetHashCode() && ((Pair)obj).line == line);
+			return (obj is Pair p && (p.block1 == block1 && p.block2 == block2 || p.block1 == block2 && p.block2 == block1) && p.line == line);
 		}
 	}
 

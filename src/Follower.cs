@@ -58,9 +58,9 @@ public class Follower : MonoBehaviour
         if (!orderedFollowers.Contains(follower))
             RegisterOrder(follower, 0);
 
-        // Waits until every follower with a target has requested this frame, then moves them all
-        // in order, so a follower sees its target's final position for the frame.
-        if (requests.All(r => r.Key.target == null || r.Value) == true)
+        // Waits until every enabled follower with a target has requested this frame, then moves
+        // them all in order, so a follower sees its target's final position for the frame.
+        if (requests.All(r => r.Key == null || !r.Key.isActiveAndEnabled || r.Key.target == null || r.Value) == true)
         {
             orderedFollowers.ForEach(x =>
             {
@@ -109,7 +109,8 @@ public class Follower : MonoBehaviour
 
     private void Follow()
     {
-        if (target != null)
+        // A destroyed or disabled follower is passed by, as the request check passes it by.
+        if (this != null && isActiveAndEnabled && target != null)
         {
             transform.position = new Vector3(
                 HasFlag(Ignore.Position_X) ? transform.position.x : target.position.x,

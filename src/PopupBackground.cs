@@ -35,6 +35,12 @@ public class PopupBackground : PopupAnimation
 	public override void Show()
 	{
 		base.Show();
+		if (gameObject.activeSelf)
+		{
+			// Shown again while hiding: the fade-out is replaced by a fade back to the colour.
+			img.DOKill();
+			img.DOColor(origin, MainDuration).SetEase(ShowEase);
+		}
 		gameObject.SetActive(true);
 	}
 

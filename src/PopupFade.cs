@@ -44,14 +44,20 @@ public class PopupFade : PopupAnimation
 	{
 		base.Show();
 
-		// The ?? operator skips Unity's overloaded null check, so a destroyed but assigned
-		// background is not treated as missing; a popup without a parent would throw here.
-		var bg = notParentBackground ?? transform.parent.GetComponent<PopupBackground>();
+		// Unity's null check treats a missing or destroyed background as none; a popup without a
+		// parent would throw here.
+		var bg = notParentBackground != null ? notParentBackground : transform.parent.GetComponent<PopupBackground>();
 		if (bg != null)
 		{
 			bg.Show();
 		}
 
+		if (gameObject.activeSelf)
+		{
+			// Shown again while hiding: the fade-out is replaced by a fade back in.
+			canvasGroup.DOKill();
+			canvasGroup.DOFade(1, MainDuration).SetEase(ShowEase).OnComplete(() => DestroyBlocker());
+		}
 		gameObject.SetActive(true);
 	}
 
@@ -63,7 +69,7 @@ public class PopupFade : PopupAnimation
 		// undo the alpha.
 		if (!gameObject.activeSelf) return;
 
-		var bg = notParentBackground ?? transform.parent.GetComponent<PopupBackground>();
+		var bg = notParentBackground != null ? notParentBackground : transform.parent.GetComponent<PopupBackground>();
 		if (bg != null)
 		{
 			bg.Hide();
@@ -73,6 +79,8 @@ public class PopupFade : PopupAnimation
 		// callback.
 		CreateBlocker();
 
+		// Stops a fade-in still running, so its completion keeps the blocker.
+		canvasGroup.DOKill();
 		canvasGroup.DOFade(0, MainDuration).SetEase(HideEase).OnComplete(() => {
 			gameObject.SetActive(false);
 			DestroyBlocker();

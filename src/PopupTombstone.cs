@@ -51,12 +51,20 @@ public class PopupTombstone : PopupAnimation
 	{
 		base.Show();
 		
-		var bg = notParentBackground ?? transform.parent.GetComponent<PopupBackground>();
+		var bg = notParentBackground != null ? notParentBackground : transform.parent.GetComponent<PopupBackground>();
 		if (bg != null)
 		{
 			bg.Show();
 		}
 
+		if (gameObject.activeSelf)
+		{
+			// Shown again while hiding: the slide and fade go back to the resting state.
+			Rt.DOKill();
+			Rt.DOAnchorPos(positionOrigin, MainDuration).SetEase(ShowEase).OnComplete(() => DestroyBlocker());
+			canvasGroup.DOKill();
+			canvasGroup.DOFade(1, MainDuration).SetEase(ShowEase);
+		}
 		gameObject.SetActive(true);
 	}
 
@@ -66,7 +74,7 @@ public class PopupTombstone : PopupAnimation
 
 		if (!gameObject.activeSelf) return;
 
-		var bg = notParentBackground ?? transform.parent.GetComponent<PopupBackground>();
+		var bg = notParentBackground != null ? notParentBackground : transform.parent.GetComponent<PopupBackground>();
 		if (bg != null)
 		{
 			bg.Hide();
@@ -86,8 +94,9 @@ public class PopupTombstone : PopupAnimation
 			  DestroyBlocker();
 		  });
 
-		// Uses ShowEase for the fade out as the code stands; the slide uses HideEase.
-		canvasGroup.DOFade(0, MainDuration).SetEase(ShowEase);
+		// The fade-out replaces a fade-in still running and eases with the slide.
+		canvasGroup.DOKill();
+		canvasGroup.DOFade(0, MainDuration).SetEase(HideEase);
 	}
 
 	private void CreateBlocker()

@@ -42,12 +42,18 @@ public class PopupWow : PopupAnimation
 	{
 		base.Show();
 
-		var bg = notParentBackground ?? transform.parent.GetComponent<PopupBackground>();
+		var bg = notParentBackground != null ? notParentBackground : transform.parent.GetComponent<PopupBackground>();
 		if (bg != null)
 		{
 			bg.Show();
 		}
 
+		if (gameObject.activeSelf)
+		{
+			// Shown again while hiding: the hide tween is replaced by one back to full size.
+			Rt.DOKill();
+			Rt.DOScale(1, MainDuration).SetEase(ShowEase).OnComplete(() => DestroyBlocker());
+		}
 		gameObject.SetActive(true);
 	}
 
@@ -57,7 +63,7 @@ public class PopupWow : PopupAnimation
 
 		if (!gameObject.activeSelf) return;
 
-		var bg = notParentBackground ?? transform.parent.GetComponent<PopupBackground>();
+		var bg = notParentBackground != null ? notParentBackground : transform.parent.GetComponent<PopupBackground>();
 		if (bg != null)
 		{
 			bg.Hide();

@@ -26,7 +26,8 @@ public class SkyGlobe : MonoBehaviour
             parallaxParts = transform.Cast<Transform>().Select(tr => tr.GetComponent<ParallaxPart>()).ToList();
         }
 
-        follower = gameObject.GetComponent<Follower>() ?? gameObject.AddComponent<Follower>();
+        follower = gameObject.GetComponent<Follower>();
+        if (follower == null) follower = gameObject.AddComponent<Follower>();
         follower.SetTarget(skyCameraTr, Follower.Ignore.Rotation_X | Follower.Ignore.Rotation_Z);
         follower.SetOrder(1);
         follower.SetCallback(OnFollow);

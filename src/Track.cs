@@ -407,13 +407,14 @@ public class Track : MonoBehaviour
         Vector3 evaluatedPoint = EvaluateTrackPoint(progress);
 
         Vector3 direction = attractPoint.Value - evaluatedPoint;
-        Vector3 devPoint = Vector3.ProjectOnPlane(direction, forwardDirection);
+        Vector3 devPoint = Vector3.Project(direction, Vector3.Cross(forwardDirection, Vector3.up));
         // The sign of the angle around up tells which side of forward the attract point lies on.
         float sign = Mathf.Sign(Vector3.SignedAngle(direction, forwardDirection, Vector3.up));
 
         deviation = sign * devPoint.magnitude / (geometryOriginal.trackWidth / 2f);
         // The clamp keeps the offset within the track edges even when the point lies far outside.
         deviation = Mathf.Clamp(deviation, -1f, 1f);
+        devPoint = Vector3.ClampMagnitude(devPoint, geometryOriginal.trackWidth / 2f);
 
         lastCalculatedDeviation = deviation;
 

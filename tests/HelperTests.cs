@@ -59,7 +59,8 @@ public class HelperTests : EngineTest
         Assert.Equal((free < 2, copyLives, false), ((bool)first, (bool)copy, (bool)other));
     }
 
-    static AnimationCurve Square => new AnimationCurve(new Keyframe(0, 0, 0, 0), new Keyframe(1, 1, 2, 2));
+    static AnimationCurve Square => Scaled(1);
+    static AnimationCurve Scaled(float k) => new AnimationCurve(new Keyframe(0, 0, 0, 0), new Keyframe(1, k, 2 * k, 2 * k));
 
     [Theory]
     [InlineData(0.5f, 1f)]
@@ -74,9 +75,11 @@ public class HelperTests : EngineTest
     [InlineData(false, 0f, 100, 1f)]
     [InlineData(false, 0.1f, 2, 1f)]
     [InlineData(true, 0.1f, 2, 0.505f)]
-    public void DerivativeSmoothsAndNormalizes(bool normalize, float smoothing, int keys, float at05)
+    [InlineData(true, 0.1f, 2, -0.505f, -1f)]
+    [InlineData(true, 0.1f, 2, 0f, 0f)]
+    public void DerivativeSmoothsAndNormalizes(bool normalize, float smoothing, int keys, float at05, float k = 1f)
     {
-        var d = Square.Derivative(normalize, 100, smoothing);
+        var d = Scaled(k).Derivative(normalize, 100, smoothing);
         Assert.Equal(keys, d.length);
         Assert.InRange(d.Evaluate(0.5f), at05 - 0.03f, at05 + 0.03f);
     }

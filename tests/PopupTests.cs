@@ -97,6 +97,17 @@ public class PopupTests : EngineTest
         Assert.Equal(0, P(), 4);
         Assert.Equal(shade, img.color);
         Assert.Equal(rest, rt.anchoredPosition);
+
+        view.Show();
+        Host.RunFrames(3);
+        view.Hide();
+        Host.RunFrames(9);
+        view.Show();
+        Host.RunFrames(12);
+        Assert.True(go.activeSelf && bg.activeSelf);
+        Assert.Equal(1, P(), 4);
+        Assert.Equal(shade, img.color);
+        Assert.Equal(rest, rt.anchoredPosition);
     }
 
     [Theory]

@@ -126,6 +126,10 @@ public class TrackTests : EngineTest
         Assert.Equal(0.4f, d, 3);
         t.EvaluateTrackPoint(0.5f, c + Vector3.right * 100f, fw, out d);
         Assert.Equal(-1f, d);
+        t.EvaluateTrackPoint(0.5f, c + Vector3.up * 3f, fw, out d);
+        Assert.Equal(0f, d);
+        Object.Instantiate(blocks[87].gameObject, t.transform).transform.position += Vector3.right * 20f;
+        Assert.InRange(t.EvaluateTrackPoint(0.5f, c + Vector3.right * 20f, fw, out d).x, 4.9f, 5.01f);
         Assert.True(t.WorldPositionToLocalUV(c + Vector3.right * 1e3f) == new Vector2(1f, 0.5f));
     }
 
@@ -212,5 +216,39 @@ public class TrackTests : EngineTest
         s.camera.transform.position = Vector3.one;
         Host.RunFrame(0.1f);
         Assert.Equal(sameFrame, s.globe.transform.position == Vector3.one);
+        rig.enabled = false;
+        rig.transform.position = Vector3.zero;
+        Host.RunFrame(0.1f);
+        Assert.True(s.globe.transform.position == Vector3.zero);
+        rig.enabled = true;
+        Object.Destroy(rig);
+        Host.RunFrame(0.1f);
+        s.globe.skyCameraTr.position = Vector3.up;
+        Host.RunFrame(0.1f);
+        Assert.True(s.globe.transform.position == Vector3.up);
+    }
+
+    [Fact]
+    public void TightSpotPairsMatchInEitherOrderButNoOtherPair()
+    {
+        var line = Block.AlignmentX.Left;
+        var blocks = new List<Block>();
+        var sums = new Dictionary<int, Block.Pair>();
+        while (true)
+        {
+            var b = new GameObject("Block").AddComponent<Block>();
+            foreach (var o in blocks)
+            {
+                var pair = new Block.Pair(o, b, line);
+                if (sums.TryGetValue(pair.GetHashCode(), out var other))
+                {
+                    Assert.Equal(pair, new Block.Pair(b, o, line));
+                    Assert.NotEqual(other, pair);
+                    return;
+                }
+                sums.Add(pair.GetHashCode(), pair);
+            }
+            blocks.Add(b);
+        }
     }
 }
