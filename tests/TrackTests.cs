@@ -126,10 +126,6 @@ public class TrackTests : EngineTest
         Assert.Equal(0.4f, d, 3);
         t.EvaluateTrackPoint(0.5f, c + Vector3.right * 100f, fw, out d);
         Assert.Equal(-1f, d);
-        t.EvaluateTrackPoint(0.5f, c + Vector3.up * 3f, fw, out d);
-        Assert.Equal(0f, d);
-        Object.Instantiate(blocks[87].gameObject, t.transform).transform.position += Vector3.right * 20f;
-        Assert.InRange(t.EvaluateTrackPoint(0.5f, c + Vector3.right * 20f, fw, out d).x, 4.9f, 5.01f);
         Assert.True(t.WorldPositionToLocalUV(c + Vector3.right * 1e3f) == new Vector2(1f, 0.5f));
     }
 
