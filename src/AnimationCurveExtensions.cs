@@ -40,7 +40,7 @@ public static class AnimationCurveExtensions
         {
             // Samples t in [0, 1) only. With resolution 4 that is 0, 0.25, 0.5 and 0.75, and t = 1
             // is never sampled.
-            float t = (float)i / (float)resolution;
+            float t = (float)i / resolution;
             yield return curve.Differentiate(t);
         }
     }
@@ -52,7 +52,7 @@ public static class AnimationCurveExtensions
         List<Vector2> derivativePoints = GetPointSlopes(curve, resolution)
             .ToArray()
             .Select((float s, int i) => 
-                new Vector2((float)i / (float)resolution, s))
+                new Vector2((float)i / resolution, s))
             .ToList();
         
         // Then we simplify. Simply put, this removes any points which do
@@ -89,13 +89,13 @@ public static class AnimationCurveExtensions
 
     public static float Integrate(this AnimationCurve curve, float xStart = 0, float xEnd = 1, int sliceCount = 100)
     { 
-        float dx = (xEnd - xStart) / (float)sliceCount;
+        float dx = (xEnd - xStart) / sliceCount;
         // Trapezoidal rule: the end samples count half. For y = x on 0..1 with 100 slices, the
         // result is 0.5.
         float area = (curve.Evaluate(xStart) + curve.Evaluate(xEnd)) / 2f; 
         for (int i = 1; i < sliceCount; i++)
         {
-            area += curve.Evaluate(xStart + (float)i * dx);
+            area += curve.Evaluate(xStart + i * dx);
         }
 
         return dx * area;

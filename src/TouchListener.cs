@@ -39,7 +39,7 @@ public class TouchListener : MonoBehaviour, IPointerDownHandler, IPointerUpHandl
 
     void Update()
     {
-        var oldX = Mathf.Clamp((float)(pointsBuffer.Average(p => p.x) * 2f - 1f), -1f, 1f);
+        var oldX = Mathf.Clamp(pointsBuffer.Average(p => p.x) * 2f - 1f, -1f, 1f);
         while (pointsBuffer.Count > 0) pointsBuffer.Dequeue();
         while (ddXBuffer.Count > DDX_BUFFER_SIZE - 1) ddXBuffer.Dequeue();
         if (IsTouched)
@@ -51,9 +51,9 @@ public class TouchListener : MonoBehaviour, IPointerDownHandler, IPointerUpHandl
         {
             pointsBuffer.Enqueue(CENTER_POINT);
         }
-        dX = Mathf.Clamp((float)(pointsBuffer.Average(p => p.x) * 2f - 1f), -1f, 1f);
+        dX = Mathf.Clamp(pointsBuffer.Average(p => p.x) * 2f - 1f, -1f, 1f);
         ddXBuffer.Enqueue(dX - oldX);
-        ddX = (float)ddXBuffer.Average();
+        ddX = ddXBuffer.Average();
     }
 
     public void OnPointerDown(PointerEventData eventData)
