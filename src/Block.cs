@@ -87,7 +87,7 @@ public class Block : MonoBehaviour
 	{
 		// The classification is cached. After the first read, every edit works on meshInfo, and
 		// the imported mesh is never read again.
-		if (isMeshInfoValid == true) return;
+		if (isMeshInfoValid) return;
 		if (meshFilter == null)
 		{
 			meshFilter = GetComponentInChildren<MeshFilter>();
@@ -352,7 +352,7 @@ public class Block : MonoBehaviour
 		// coincide.
 		if ((twin.position - vertexPosLocal).sqrMagnitude <= EPSILON)
 			return errorValue;
-		return transform.TransformPoint(meshInfo.First(x => x.byX == vertex.byX && x.byZ != vertex.byZ).position);
+		return transform.TransformPoint(twin.position);
 	}
 
 	public void TranslateVertices(Vector3 neighborhood, Vector3 newPosition, List<Vector3> invalidSpots)

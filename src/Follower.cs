@@ -60,7 +60,7 @@ public class Follower : MonoBehaviour
 
         // Waits until every enabled follower with a target has requested this frame, then moves
         // them all in order, so a follower sees its target's final position for the frame.
-        if (requests.All(r => r.Key == null || !r.Key.isActiveAndEnabled || r.Key.target == null || r.Value) == true)
+        if (requests.All(r => r.Key == null || !r.Key.isActiveAndEnabled || r.Key.target == null || r.Value))
         {
             orderedFollowers.ForEach(x =>
             {

@@ -118,7 +118,6 @@ public class MoneyManager : MonoBehaviour
 
     public void OfferRewardedAds()
     {
-        var offerCoins = BalanceData.Instance.coinsForRewardedVideo;
         RewardedAds.Instance.DirectCall(RewardedAds.AdsCase.MoreCoins, null, RegisterRewardForAds);
     }
 

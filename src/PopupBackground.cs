@@ -29,7 +29,7 @@ public class PopupBackground : PopupAnimation
 
 		img.DOKill();
 		img.color = origin.WithAlpha(0);
-		img.DOColor(origin, MainDuration).SetEase(ShowEase).OnComplete(() => { });
+		img.DOColor(origin, MainDuration).SetEase(ShowEase);
 	}
 
 	public override void Show()

@@ -90,6 +90,5 @@ public class TimeInfo : MonoBehaviour
                 return;
             }
         }
-        return;
     }
 }

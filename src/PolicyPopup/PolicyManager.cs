@@ -35,7 +35,7 @@ namespace PolicyPopup {
 		
 		// accounts info
 		public int accountIndex;
-		public List<PolicyManager.AccountData> accountDatas;
+		public List<AccountData> accountDatas;
 		
 		//
 		public bool allowPolicyOnAnyScreen = false;
@@ -119,7 +119,7 @@ namespace PolicyPopup {
 						retryLoading = false;
 						yield return new WaitUntil(() => retryLoading);
 					}
-				};
+				}
 				// if policy is loaded - show the text
 				view.EndLoading(docLoader.LoadedHeader, docLoader.LoadedText);
 		}
