@@ -182,21 +182,21 @@ public class Block : MonoBehaviour
 		// its first position.
 		CollectTightSpots(nextBlock, AlignmentX.Center, (line, position) =>
 		{
-			var linePos = new Pair(this, nextBlock, line);
-			if (!tightSpots.ContainsKey(linePos))
-				tightSpots.Add(linePos, position);
+			var pair = new Pair(this, nextBlock, line);
+			if (!tightSpots.ContainsKey(pair))
+				tightSpots.Add(pair, position);
 		});
 		CollectTightSpots(nextBlock, AlignmentX.Left, (line, position) =>
 		{
-			var linePos = new Pair(this, nextBlock, line);
-			if (!tightSpots.ContainsKey(linePos))
-				tightSpots.Add(linePos, position);
+			var pair = new Pair(this, nextBlock, line);
+			if (!tightSpots.ContainsKey(pair))
+				tightSpots.Add(pair, position);
 		});
 		CollectTightSpots(nextBlock, AlignmentX.Right, (line, position) =>
 		{
-			var linePos = new Pair(this, nextBlock, line);
-			if (!tightSpots.ContainsKey(linePos))
-				tightSpots.Add(linePos, position);
+			var pair = new Pair(this, nextBlock, line);
+			if (!tightSpots.ContainsKey(pair))
+				tightSpots.Add(pair, position);
 		});
 	}
 
@@ -204,16 +204,16 @@ public class Block : MonoBehaviour
 	{
 		var positionCurrent = transform.TransformPoint(meshInfo.First(x => x.byZ == AlignmentZ.Front && x.byX == alignmentX).position);
 		var positionNext = nextBlock.transform.TransformPoint(nextBlock.meshInfo.First(x => x.byZ == AlignmentZ.Back && x.byX == alignmentX).position);
-		var direction = Vector3.Lerp(positionCurrent, positionNext, 0.5f);
-		Vector3 destination = transform.InverseTransformPoint(direction);
+		var joint = Vector3.Lerp(positionCurrent, positionNext, 0.5f);
+		Vector3 destination = transform.InverseTransformPoint(joint);
 		Vector3 destMark = meshInfo.First(x => x.byZ == AlignmentZ.Back && x.byX == alignmentX).position;
 		// A midpoint behind this block's own back edge means the joint would fold backwards. Only
 		// then is the spot recorded, and it is pinned to the back vertex instead.
-		if (direction.z < transform.TransformPoint(destMark).z)
+		if (joint.z < transform.TransformPoint(destMark).z)
 		{
 			destination = destMark;
-			direction = transform.TransformPoint(destination);
-			RegisterTightSpot(alignmentX, direction);
+			joint = transform.TransformPoint(destination);
+			RegisterTightSpot(alignmentX, joint);
 		}
 	}
 
@@ -225,18 +225,18 @@ public class Block : MonoBehaviour
 		// spot. Both meshes are rebuilt only after all three have moved.
 		Connect(nextBlock, AlignmentX.Center, line =>
 		{
-			var linePos = new Pair(this, nextBlock, line);
-			return FuncResolveTightSpot(linePos);
+			var pair = new Pair(this, nextBlock, line);
+			return FuncResolveTightSpot(pair);
 		});
 		Connect(nextBlock, AlignmentX.Left, line =>
 		{
-			var linePos = new Pair(this, nextBlock, line);
-			return FuncResolveTightSpot(linePos);
+			var pair = new Pair(this, nextBlock, line);
+			return FuncResolveTightSpot(pair);
 		});
 		Connect(nextBlock, AlignmentX.Right, line =>
 		{
-			var linePos = new Pair(this, nextBlock, line);
-			return FuncResolveTightSpot(linePos);
+			var pair = new Pair(this, nextBlock, line);
+			return FuncResolveTightSpot(pair);
 		});
 		WriteMesh();
 		nextBlock.WriteMesh();
@@ -245,35 +245,35 @@ public class Block : MonoBehaviour
 	private void Connect(Block nextBlock, AlignmentX alignmentX, Func<AlignmentX, Vector3?> ResolveTightSpot)
 	{
 		var tightSpot = ResolveTightSpot(alignmentX);
-		Vector3 selectorCurrent;
-		Vector3 selectorNext;
+		Vector3 jointCurrent;
+		Vector3 jointNext;
 		if (tightSpot != null)
 		{
 			// The same world point is converted into each block's local space, so both edges meet
 			// exactly.
-			selectorCurrent = transform.InverseTransformPoint((Vector3)tightSpot);
-			selectorNext = nextBlock.transform.InverseTransformPoint((Vector3)tightSpot);
+			jointCurrent = transform.InverseTransformPoint((Vector3)tightSpot);
+			jointNext = nextBlock.transform.InverseTransformPoint((Vector3)tightSpot);
 		}
 		else
 		{
 			var positionCurrent = transform.TransformPoint(meshInfo.First(x => x.byZ == AlignmentZ.Front && x.byX == alignmentX).position);
 			var positionNext = nextBlock.transform.TransformPoint(nextBlock.meshInfo.First(x => x.byZ == AlignmentZ.Back && x.byX == alignmentX).position);
-			var direction = Vector3.Lerp(positionCurrent, positionNext, 0.5f);
-			selectorCurrent = transform.InverseTransformPoint(direction);
-			selectorNext = nextBlock.transform.InverseTransformPoint(direction);
+			var joint = Vector3.Lerp(positionCurrent, positionNext, 0.5f);
+			jointCurrent = transform.InverseTransformPoint(joint);
+			jointNext = nextBlock.transform.InverseTransformPoint(joint);
 		}
 		foreach (var v in meshInfo)
 		{
 			if (v.byZ == AlignmentZ.Front && v.byX == alignmentX)
 			{
-				v.position = selectorCurrent;
+				v.position = jointCurrent;
 			}
 		}
 		foreach (var v in nextBlock.meshInfo)
 		{
 			if (v.byZ == AlignmentZ.Back && v.byX == alignmentX)
 			{
-				v.position = selectorNext;
+				v.position = jointNext;
 			}
 		}
 	}

@@ -25,12 +25,12 @@ public class Sky : MonoBehaviour
     {
         // Setups with no globes are skipped, and nothing is applied when none remain, so the
         // previous skybox and fog stay.
-        var preventEmptyPlanets = planets.Where(x => x.globes != null && x.globes.Length > 0);
-        if (preventEmptyPlanets.Count() > 0)
+        var nonEmptyPlanets = planets.Where(x => x.globes != null && x.globes.Length > 0);
+        if (nonEmptyPlanets.Count() > 0)
         {
             // Ordering by a random key and taking the first picks one of the remaining setups at
             // random.
-            preventEmptyPlanets.OrderBy(_ => UnityEngine.Random.value).First().Apply();
+            nonEmptyPlanets.OrderBy(_ => UnityEngine.Random.value).First().Apply();
         }
     }
 

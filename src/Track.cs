@@ -455,16 +455,16 @@ public class Track : MonoBehaviour
         }
 
         // Pickables are placed from block 5 up to five blocks before the finish. With 174 blocks
-        // and finishLevel 0.95, slashEnd is 165 - 5 = 160, giving 156 candidate blocks.
-        int slashEnd = (int)(blocks.Count * finishLevel) - 5;
-        int slashCount = 0;
-        for (int i = 5; i <= slashEnd; i++) slashCount++;
+        // and finishLevel 0.95, spawnEnd is 165 - 5 = 160, giving 156 candidate blocks.
+        int spawnEnd = (int)(blocks.Count * finishLevel) - 5;
+        int spawnBlockCount = 0;
+        for (int i = 5; i <= spawnEnd; i++) spawnBlockCount++;
         // The spacing leaves room at both ends. For 156 blocks and 5 items, 156 / 6 - 1 = 25, so
         // the loop tries blocks 30, 55, 80 and so on.
-        int spawnLevelStep = (slashCount / (total + 1)) - 1;
+        int spawnLevelStep = (spawnBlockCount / (total + 1)) - 1;
 
         int spawnCount = 0;
-        for (int i = 5 + spawnLevelStep; i <= slashEnd && spawnCount < total; i += spawnLevelStep)
+        for (int i = 5 + spawnLevelStep; i <= spawnEnd && spawnCount < total; i += spawnLevelStep)
         {
             Block block = blocks[i];
             Vector3? spawnPosition = block.OccupySpawnPosition();
